@@ -1,0 +1,15 @@
+using ConfigEditor.ViewModel;
+using Microsoft.Toolkit.Mvvm.ComponentModel;
+using Microsoft.Toolkit.Mvvm.Input;
+using System.Windows;
+
+namespace ConfigEditor.Model
+{
+    /// <summary>
+    /// Holds no members; MainModel creates one as a field.
+    /// </summary>
+    public class EditSensorModel : ObservableObject
+    {
+
+    }
+}
