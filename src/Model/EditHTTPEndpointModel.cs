@@ -1,4 +1,3 @@
-using ConfigEditor.ValidationRules;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;

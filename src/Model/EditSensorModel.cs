@@ -1,6 +1,5 @@
 using ConfigEditor.ViewModel;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
 using System.Windows;
 
 namespace ConfigEditor.Model

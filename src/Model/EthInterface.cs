@@ -1,4 +1,3 @@
-using ConfigEditor.Service;
 using IniParser;
 using IniParser.Model;
 using System;

@@ -323,10 +323,11 @@ namespace ConfigEditor.Model
             gateway.GatewayConfig = gatewayJson;
             // The wdt key is read only for V1, so a V2 file may lack it; every other key read here
             // must exist or the cast or indexer throws.
-            if(deviceTypes == DeviceTypes.GatewayV1)
+            if(deviceTypes == DeviceTypes.Gateway)
                 gateway.IsEnabledWDT = (bool)gatewayJson[app][appWdt];
             gateway.IsTracedPayload = (bool)gatewayJson[app][appTracePayload];
-            // The NTP timeout goes into the shared Context, not this model.
+            // The NTP settings go into the shared Context, not this model.
+            Context.Instance.TimeSync = (bool)gatewayJson[ntp][ntpWaitSync];
             Context.Instance.TimeSyncTimeout = (uint)gatewayJson[ntp][ntpTimeout];
             gateway.MQTTConnectionTimeout = (uint)gatewayJson[mqtt][mqttTimeout];
             gateway.MQTTSendTimeout = (uint)gatewayJson[mqtt][mqttPublishTimeout];
@@ -461,12 +462,11 @@ namespace ConfigEditor.Model
             // The wdt key is written only for V1 and the http section only for V2, matching what
             // ReadGatewayConfig reads; the other device type keeps the template's or file's
             // values.
-            if (deviceTypes == DeviceTypes.GatewayV1)
+            if (deviceTypes == DeviceTypes.Gateway)
                 GatewayConfig[app][appWdt] = this.IsEnabledWDT;
 
             GatewayConfig[app][appTracePayload] = this.IsTracedPayload;
-            // NTP values live on Context.Instance rather than this model. waitSync is written here
-            // but never read back.
+            // NTP values live on Context.Instance rather than this model.
             GatewayConfig[ntp][ntpWaitSync] = Context.Instance.TimeSync;
             GatewayConfig[ntp][ntpTimeout] = Context.Instance.TimeSyncTimeout;
             GatewayConfig[mqtt][mqttTimeout] = this.MQTTConnectionTimeout;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ConfigEditor.Databind;
-using ConfigEditor.Resources;
 using ConfigEditor.ViewModel;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
 

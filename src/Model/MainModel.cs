@@ -1,6 +1,5 @@
 using ConfigEditor.ViewModel;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
 using MvvmDialogs;
 using System;
 using System.Collections.Generic;
@@ -459,6 +458,7 @@ namespace ConfigEditor.Model
             if (deviceType == DeviceTypes.GatewayV2 || deviceType == DeviceTypes.Pconv)
             {
                 Pconv = PconvModel.ReadConfig(configDir, readErrorConfigNames);
+                Context.Instance.TimeSync = !File.Exists(Path.Combine(configDir, PCONV_NTP_CHECK_OFF));
             }
             if (deviceType == DeviceTypes.GatewayV2)
             {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ConfigEditor.Databind;
-using ConfigEditor.Resources;
 using ConfigEditor.ViewModel;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
 

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using ConfigEditor.Databind;
-using ConfigEditor.Resources;
 using ConfigEditor.ViewModel;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
 
@@ -148,6 +146,18 @@ namespace ConfigEditor.Model
             }
             set {
                 SetProperty(ref _iPV4DnsSearch, value);
+            }
+        }
+
+        private string _dhcpHostname = "";
+
+        [IniData(IPV4, Key = "dhcp-hostname", CanEdit = true)]
+        public string DhcpHostname {
+            get {
+                return this._dhcpHostname;
+            }
+            set {
+                SetProperty(ref _dhcpHostname, value);
             }
         }
 

@@ -1,6 +1,4 @@
 using System;
-using ConfigEditor.Databind;
-using ConfigEditor.Resources;
 using ConfigEditor.ViewModel;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
 

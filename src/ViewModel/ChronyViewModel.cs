@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 
 using ConfigEditor.Model;
 
-using MaterialDesignThemes.Wpf;
 
 using Microsoft.Win32;
 

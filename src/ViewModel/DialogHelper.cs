@@ -5,7 +5,6 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 using MvvmDialogs;
 using MvvmDialogs.FrameworkDialogs.OpenFile;
 using ConfigEditor.Model;
-using Microsoft.WindowsAPICodePack.Shell;
 
 namespace ConfigEditor.ViewModel
 {

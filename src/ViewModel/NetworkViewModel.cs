@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 
 using ConfigEditor.Model;
 
-using MaterialDesignThemes.Wpf;
 
 using Microsoft.Win32;
 

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ConfigEditor.View
+{
+    public partial class PconvView : UserControl
+    {
+        public PconvView()
+        {
+            InitializeComponent();
+        }
+    }
+}

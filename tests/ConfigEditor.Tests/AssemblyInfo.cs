@@ -1,0 +1,2 @@
+// Context and AppConfManager are singletons, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
