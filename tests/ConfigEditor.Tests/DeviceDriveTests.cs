@@ -40,9 +40,11 @@ namespace ConfigEditor.Tests
         }
 
         [Fact]
-        public void ReadDeviceConfig_Pconv_ReadsItsSectionsWithoutGatewayID()
+        public void ReadDeviceConfig_Pconv_ReadsItsSectionsAndTimeSyncMarker()
         {
             using var drive = new TestDrive("Pconv 1.0.0");
+            drive.Write("pconv_ntp_check_off", "");
+            Context.Instance.TimeSync = true;
 
             drive.Model.ReadDeviceConfig();
 
@@ -50,6 +52,7 @@ namespace ConfigEditor.Tests
             Assert.Equal("取得失敗", drive.Model.GatewayID);
             Assert.Single(drive.Model.Pconv.Sensors);
             Assert.Empty(drive.Model.Gateway.MQTTBrokers);
+            Assert.False(Context.Instance.TimeSync);
         }
 
         [Fact]
@@ -101,6 +104,12 @@ namespace ConfigEditor.Tests
             var stamp = Directory.GetDirectories(Path.Combine(AppConfManager.Instance.Conf.ConfigBackupDir, "Backups", "ゲートウェイV2")).Single();
             Assert.Equal("sample-gw\n", File.ReadAllText(Path.Combine(stamp, "config", "hostname.conf")));
 
+            drive.FolderToChoose = stamp;
+            drive.Model.Restore();
+
+            Assert.Equal(DeviceTypes.GatewayV2, Context.Instance.DeviceType.Value);
+            Assert.Equal("sample-gw", drive.Model.HostName.HostName);
+
             // Reading back keeps time sync off, and a write with the options cleared removes both markers.
             drive.Model.ReadDeviceConfig();
             Assert.False(Context.Instance.TimeSync);
@@ -109,12 +118,6 @@ namespace ConfigEditor.Tests
             drive.Model.WriteDeviceConfig();
             Assert.False(File.Exists(Path.Combine(drive.ConfigDir, "erase_eeprom")));
             Assert.False(File.Exists(Path.Combine(drive.ConfigDir, "pconv_ntp_check_off")));
-
-            drive.FolderToChoose = stamp;
-            drive.Model.Restore();
-
-            Assert.Equal(DeviceTypes.GatewayV2, Context.Instance.DeviceType.Value);
-            Assert.Equal("sample-gw", drive.Model.HostName.HostName);
         }
 
         [Fact]
