@@ -74,21 +74,12 @@ namespace ConfigEditor.Model
             InterfacesPriority.Select((x, index) => (x, index))
                 .ForEach(item => GetInterface(item.x.InterfaceType).Metric = (item.index + 1) * 100);
 
-            AppHelper.SafeExecute(() =>
-            {
-                EthInterface.DhcpHostname = hostName;
-                EthInterface.WriteConfig(configDir, failedWriteConfigs);
-            }, AppLog.Error);
-            AppHelper.SafeExecute(() =>
-            {
-                WlanInterface.DhcpHostname = hostName;
-                WlanInterface.WriteConfig(configDir, failedWriteConfigs);
-            }, AppLog.Error);
-            AppHelper.SafeExecute(() =>
-            {
-                LTEInterface.DhcpHostname = hostName;
-                LTEInterface.WriteConfig(configDir, failedWriteConfigs);
-            }, AppLog.Error);
+            Interfaces().ForEach(x => x.nm.DhcpHostname = hostName);
+            // Each writer records its own file name before rethrowing, so one failure is only
+            // logged here and the others are still written.
+            AppHelper.SafeExecute(() => EthInterface.WriteConfig(configDir, failedWriteConfigs), AppLog.Error);
+            AppHelper.SafeExecute(() => WlanInterface.WriteConfig(configDir, failedWriteConfigs), AppLog.Error);
+            AppHelper.SafeExecute(() => LTEInterface.WriteConfig(configDir, failedWriteConfigs), AppLog.Error);
         }
 
         /// <summary>有線LANの有効・無効を優先順位に反映する</summary>
