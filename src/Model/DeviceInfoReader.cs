@@ -20,7 +20,6 @@ namespace ConfigEditor.Model
         /// <returns>機器種別とバージョン</returns>
         public static (DeviceTypes, string) GetDeviceTypesAndVersion(string drive, CancellationTokenSource cts)
         {
-            cts.Token.ThrowIfCancellationRequested();
             var words = File.ReadAllText(Path.Combine(drive, VERSION_FILE)).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length < 2 || !Enum.GetNames(typeof(DeviceTypes)).Contains(words[0]) || words[0] == nameof(DeviceTypes.Unknown))
             {
@@ -35,7 +34,6 @@ namespace ConfigEditor.Model
         /// <returns>ゲートウェイID</returns>
         public static string GetGatewayID(string drive, CancellationTokenSource cts)
         {
-            cts.Token.ThrowIfCancellationRequested();
             return File.ReadAllText(Path.Combine(drive, GATEWAY_ID_FILE)).Trim();
         }
     }

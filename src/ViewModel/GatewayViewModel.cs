@@ -72,10 +72,8 @@ namespace ConfigEditor.ViewModel
                 HasErrorHTTPEndpoints.Value = HTTPEndpoints.Any(y => y.HasError.Value);
             });
 
-            // This binding does not pass ignoreValidationErrorValue, so it behaves differently
-            // from the timeout bindings above when the text is rejected.
             WirelessChannel = model.ToReactivePropertyAsSynchronized(
-                m => m.WirelessChannel, x => x.ToString(), x => Byte.Parse(x))
+                m => m.WirelessChannel, x => x.ToString(), x => Byte.Parse(x), ignoreValidationErrorValue: true)
                 .SetValidateNotifyError(x => Validations.ByteValidation(x));
             DataReceiveTimeout = model.ToReactivePropertyAsSynchronized(
                 m => m.DataReceiveTimeout, x => x.ToString(), x => uint.Parse(x), ignoreValidationErrorValue: true)

@@ -49,29 +49,29 @@ namespace ConfigEditor.ViewModel
         public SensorViewModel(Sensor model)
         {
             this.Model = model;
-            // Each property is two-way synced with the model; the validator only flags text for
-            // the view, it does not stop conversion.
+            // Each property is two-way synced with the model and its validator flags text for the
+            // view.
             SensorID = model.ToReactivePropertyAsSynchronized(m => m.SensorID).SetValidateNotifyError(x => Validations.SensorIDValidation(x));
             DisplayName = model.ToReactivePropertyAsSynchronized(m => m.DisplayName).SetValidateNotifyError(x => Validations.StringNotEmptyValidation(x));
             // Numeric fields are edited as text and parsed back on write, for example "12.5"
-            // becomes 12.5f.
-            AccThreshold = model.ToReactivePropertyAsSynchronized(m => m.AccThreshold, x => x.ToString(), x => float.Parse(x))
+            // becomes 12.5f; text that fails validation is not parsed and the model keeps its value.
+            AccThreshold = model.ToReactivePropertyAsSynchronized(m => m.AccThreshold, x => x.ToString(), x => float.Parse(x), ignoreValidationErrorValue: true)
                 .SetValidateNotifyError(x => Validations.FloatValidation(x));
-            IlluminanceThresholdFirst = model.ToReactivePropertyAsSynchronized(m => m.IlluminanceThresholdFirst, x => x.ToString(), x => uint.Parse(x))
+            IlluminanceThresholdFirst = model.ToReactivePropertyAsSynchronized(m => m.IlluminanceThresholdFirst, x => x.ToString(), x => uint.Parse(x), ignoreValidationErrorValue: true)
                 .SetValidateNotifyError(x => Validations.UIntValidation(x));
-            IlluminanceThresholdSecond = model.ToReactivePropertyAsSynchronized(m => m.IlluminanceThresholdSecond, x => x.ToString(), x => uint.Parse(x))
+            IlluminanceThresholdSecond = model.ToReactivePropertyAsSynchronized(m => m.IlluminanceThresholdSecond, x => x.ToString(), x => uint.Parse(x), ignoreValidationErrorValue: true)
                 .SetValidateNotifyError(x => Validations.UIntValidation(x));
-            IlluminanceThresholdThird = model.ToReactivePropertyAsSynchronized(m => m.IlluminanceThresholdThird, x => x.ToString(), x => uint.Parse(x))
+            IlluminanceThresholdThird = model.ToReactivePropertyAsSynchronized(m => m.IlluminanceThresholdThird, x => x.ToString(), x => uint.Parse(x), ignoreValidationErrorValue: true)
                 .SetValidateNotifyError(x => Validations.UIntValidation(x));
             IsUsedIndividual = model.ToReactivePropertyAsSynchronized(m => m.IsUsedIndividual);
             // The threshold is only checked while IsUsedIndividual is true; otherwise any text
             // passes.
-            DisconnectThreshold = model.ToReactivePropertyAsSynchronized(m => m.DisconnectThreshold, x => x.ToString(), x => uint.Parse(x))
+            DisconnectThreshold = model.ToReactivePropertyAsSynchronized(m => m.DisconnectThreshold, x => x.ToString(), x => uint.Parse(x), ignoreValidationErrorValue: true)
                 .SetValidateNotifyError(x => !IsUsedIndividual.Value ? null : Validations.UIntValidation(x));
             // Re-validates when the checkbox flips, so an error appears or clears at once instead
             // of waiting for the next edit.
             IsUsedIndividual.AsObservable().Subscribe(_ => DisconnectThreshold.ForceValidate());
-            ModbusPort = model.ToReactivePropertyAsSynchronized(m => m.ModbusPort, x => x.ToString(), x => uint.Parse(x))
+            ModbusPort = model.ToReactivePropertyAsSynchronized(m => m.ModbusPort, x => x.ToString(), x => uint.Parse(x), ignoreValidationErrorValue: true)
                 .SetValidateNotifyError(x => Validations.UIntValidation(x));
             IsSelected = model.ToReactivePropertyAsSynchronized(m => m.IsSelected);
         }

@@ -145,14 +145,30 @@ namespace ConfigEditor.Tests
         }
 
         [Fact]
-        public void DeviceInfoReader_RejectsUnknownTypeAndCancellation()
+        public void ReadDeviceConfig_CancelledAtOnce_EndsAsCancelWithNoError()
+        {
+            using var drive = new TestDrive();
+            var show = drive.Model.ShowProgressDialog;
+            drive.Model.ShowProgressDialog = p =>
+            {
+                var work = p.Do;
+                p.Do = cts => { cts.Cancel(); return work(cts); };
+                show(p);
+            };
+
+            drive.Model.ReadDeviceConfig();
+
+            Assert.Equal(ProgressResults.Cancel, drive.LastResult.Result);
+            Assert.Null(drive.LastResult.Exception);
+            Assert.Empty(drive.Messages);
+            Assert.False(Context.Instance.CanEdited);
+        }
+
+        [Fact]
+        public void DeviceInfoReader_RejectsUnknownType()
         {
             using var drive = new TestDrive("Unknown 1.0.0");
             Assert.Throws<ApplicationException>(() => DeviceInfoReader.GetDeviceTypesAndVersion(drive.Root, new CancellationTokenSource()));
-
-            var cancelled = new CancellationTokenSource();
-            cancelled.Cancel();
-            Assert.Throws<OperationCanceledException>(() => DeviceInfoReader.GetGatewayID(drive.Root, cancelled));
         }
 
         [Fact]

@@ -94,5 +94,17 @@ namespace ConfigEditor.Tests
             gateway.SyslogServers[0].IsSelected = false;
             Assert.Throws<System.ApplicationException>(() => gateway.EditSyslogServer());
         }
+
+        [Fact]
+        public void SyslogServerViewModel_PortClearedThenRetyped_ReachesTheModel()
+        {
+            var server = new SyslogServer { Port = 514 };
+            var vm = new ConfigEditor.ViewModel.SyslogServerViewModel(server);
+
+            vm.Port.Value = "";
+            vm.Port.Value = "1514";
+
+            Assert.Equal(1514u, server.Port);
+        }
     }
 }
