@@ -137,16 +137,16 @@ namespace ConfigEditor.Model
             List<string> chronyConfig = new List<string>();
             this.ChronyConfig.ForEach(line =>
             {
-                if (line.StartsWith(host)) {
+                if (line.Trim().StartsWith(host)) {
                     line = ModulesModel.ReplaceValue(line, this.Host);
                 }
-                else if (line.StartsWith(defaultPolling)) {
+                else if (line.Trim().StartsWith(defaultPolling)) {
                     line = ModulesModel.ReplaceValue(line, this.IsDefaultPolling ? "1" : "0");
                 }
-                else if (line.StartsWith(server)) {
+                else if (line.Trim().StartsWith(server)) {
                     line = ModulesModel.ReplaceValue(line, this.IsServer ? "1" : "0");
                 }
-                else if (line.StartsWith(linux)) {
+                else if (line.Trim().StartsWith(linux)) {
                     line = ModulesModel.ReplaceValue(line, this.IsLinux ? "1" : "0");
                 }
                 chronyConfig.Add(line);

@@ -553,6 +553,15 @@ namespace ConfigEditor.Model
                 // source was read successfully.
                 Directory.GetFiles(tempDir).ForEach(certFile =>
                     File.Copy(certFile, Path.Combine(targetDir, Path.GetFileName(certFile)), overwrite: true));
+                // The brokers then point at the renamed copies, as their old files may be deleted
+                // as unused before the next save.
+                brokers.Zip(result, (broker, files) => (broker, files)).ForEach(item =>
+                {
+                    var (broker, files) = item;
+                    if (!string.IsNullOrEmpty(files.Certificate)) broker.Certificate = Path.Combine(targetDir, files.Certificate);
+                    if (!string.IsNullOrEmpty(files.PrivateKey)) broker.PrivateKey = Path.Combine(targetDir, files.PrivateKey);
+                    if (!string.IsNullOrEmpty(files.RootCA)) broker.RootCA = Path.Combine(targetDir, files.RootCA);
+                });
 
             }
             finally

@@ -234,9 +234,8 @@ namespace ConfigEditor.Model
         /// </summary>
         public void GetDrives()
         {
-            // Drive roots like "C:\" become "C:", so Path.Combine later yields "C:config" without
-            // a separator.
-            Drives = Directory.GetLogicalDrives().Select(drive => drive.Replace(@"\", "")).ToList();
+            // Drive roots keep their separator, like "C:\", so Path.Combine yields "C:\config".
+            Drives = Directory.GetLogicalDrives().ToList();
         }
         
         /// <summary>

@@ -147,12 +147,11 @@ namespace ConfigEditor.Model
 
             this.ModulesConfig.ForEach(line =>
             {
-                // No trim is applied here, so an indented switch line is copied through unchanged
-                // and its value is not updated.
-                if (line.StartsWith(gatewayEnable)) {
+                // Matched on the trimmed line as when reading; the line keeps its indentation.
+                if (line.Trim().StartsWith(gatewayEnable)) {
                     line = ReplaceValue(line, this.IsEnabledGateway ? "1" : "0");
                 }
-                else if (line.StartsWith(pconvEnable)) {
+                else if (line.Trim().StartsWith(pconvEnable)) {
                     line = ReplaceValue(line, this.IsEnabledPconv ? "1" : "0");
                 }
                 modulesConfig.Add(line);

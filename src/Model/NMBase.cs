@@ -267,8 +267,8 @@ namespace ConfigEditor.Model
             {
                 IniDataAttribute attr = GetIniDataAttribute(minfo);
                 // Every attributed property, editable or not, is filled from the file, and a
-                // missing key yields null.
-                minfo.SetValue(nmBase, nmBase.IniData[attr.Section][attr.Key]);
+                // missing key or section yields null.
+                minfo.SetValue(nmBase, nmBase.IniData[attr.Section]?[attr.Key]);
             }
             // Runs after all properties are set, because it parses Address1, Method and
             // RouteMetric.
@@ -302,7 +302,10 @@ namespace ConfigEditor.Model
             foreach (PropertyInfo minfo in this.GetType().GetProperties().Where(prop => prop.IsDefined(typeof(IniDataAttribute)) && GetIniDataAttribute(prop).CanEdit)) {
                 IniDataAttribute attr = GetIniDataAttribute(minfo);
                 // IniData must already exist, which means this object must have come from a
-                // successful ReadConfig.
+                // successful ReadConfig. A key still null, as one the file lacks, stays absent; a
+                // section the file lacks is added.
+                if (minfo.GetValue(this) == null) { continue; }
+                if (this.IniData[attr.Section] == null) { this.IniData.Sections.AddSection(attr.Section); }
                 this.IniData[attr.Section][attr.Key] = minfo.GetValue(this).ToString();
 
             }
@@ -333,13 +336,15 @@ namespace ConfigEditor.Model
                 string[] prefix_gw_temp = this.Address1.Split('/', ',');
                 this.IPAddress = prefix_gw_temp[0];
                 this.Netmask = uint.Parse(prefix_gw_temp[1]);
-                this.DefaultGateway = prefix_gw_temp[2];
+                // An address without a gateway part leaves the gateway empty.
+                this.DefaultGateway = prefix_gw_temp.Length > 2 ? prefix_gw_temp[2] : "";
             }
             else {
                 this.IsManualMethod = false;
             }
-            // Parsed in both modes, so RouteMetric must hold an integer.
-            this.Metric = int.Parse(RouteMetric);
+            // Parsed in both modes; a missing route-metric reads as -1, which the interfaces
+            // treat as unset.
+            this.Metric = int.Parse(RouteMetric ?? "-1");
         }
 
         /// <summary>
@@ -353,8 +358,12 @@ namespace ConfigEditor.Model
                 this.Address1 = string.Format($"{this.IPAddress}/{this.Netmask},{this.DefaultGateway}");
             }
             else {
-                this.Method = Extensions.GetDisplayName(MethodTypes.Auto);
-                // In auto mode Address1 is written as an empty value.
+                // Only a manual or missing method becomes auto; others, such as disabled or
+                // link-local, are kept as read.
+                if (string.IsNullOrEmpty(this.Method) || this.Method == Extensions.GetDisplayName(MethodTypes.Manual)) {
+                    this.Method = Extensions.GetDisplayName(MethodTypes.Auto);
+                }
+                // Outside manual mode Address1 is written as an empty value.
                 this.Address1 = "";
             }
             this.RouteMetric = this.Metric.ToString();

@@ -77,10 +77,10 @@ namespace ConfigEditor.ViewModel
                 .SetValidateNotifyError(x => Validations.ByteValidation(x));
             DataReceiveTimeout = model.ToReactivePropertyAsSynchronized(
                 m => m.DataReceiveTimeout, x => x.ToString(), x => uint.Parse(x), ignoreValidationErrorValue: true)
-                .SetValidateNotifyError(x => Validations.ByteValidation(x));
+                .SetValidateNotifyError(x => Validations.UIntValidation(x));
             StateCheckTimeout = model.ToReactivePropertyAsSynchronized(
                 m => m.StateCheckTimeout, x => x.ToString(), x => uint.Parse(x), ignoreValidationErrorValue: true)
-                .SetValidateNotifyError(x => Validations.ByteValidation(x));
+                .SetValidateNotifyError(x => Validations.UIntValidation(x));
 
             IsEnabledWDT = model.ToReactivePropertyAsSynchronized(m => m.IsEnabledWDT);
             IsTracedPayload = model.ToReactivePropertyAsSynchronized(m => m.IsTracedPayload);

@@ -37,6 +37,7 @@ namespace ConfigEditor.ViewModel
 						Topic.ObserveHasErrors,
 						QueueSize.ObserveHasErrors,
 						Certificate.ObserveHasErrors,
+						PrivateKey.ObserveHasErrors,
 						RootCA.ObserveHasErrors,
 						ReportInterval.ObserveHasErrors
 					}.CombineLatest(x => x.Any(y => y))

@@ -261,10 +261,11 @@ namespace ConfigEditor.ViewModel
                     {
                         AppLog.Info("[Main] WriteConfigCommand");
                         // HasError builds a fresh CombineLatest subscription on each read,
-                        // combining the current tab view models; the write is refused if any of
-                        // Network, Chrony, HostName, Gateway or Pconv reports an error. Modules is
-                        // not part of this check.
-                        if (HasError.Value)
+                        // combining the current tab view models, and it is disposed after the
+                        // check; the write is refused if any of Network, Chrony, HostName, Gateway
+                        // or Pconv reports an error. Modules is not part of this check.
+                        using var hasError = HasError;
+                        if (hasError.Value)
                         {
                             throw new ApplicationException($"赤背景タブのいずれかの入力値に誤りがあります。{Environment.NewLine}赤枠の入力欄を修正してください。");
                         }

@@ -121,9 +121,8 @@ namespace ConfigEditor.ViewModel
             // ethインターフェース
             IsEnabledEth = model.EthInterface.ToReactivePropertyAsSynchronized(m => m.IsEnabled);
             IsFixedIPEth = model.EthInterface.ToReactivePropertyAsSynchronized(m => m.IsManualMethod);
-            // Unlike the other checked fields, this one has no ignoreValidationErrorValue, so an
-            // invalid address is still written to the model.
-            IPAddressEth = model.EthInterface.ToReactivePropertyAsSynchronized(m => m.IPAddress).SetValidateNotifyError(x =>
+            // Like the other checked fields, an invalid address is kept from the model.
+            IPAddressEth = model.EthInterface.ToReactivePropertyAsSynchronized(m => m.IPAddress, ignoreValidationErrorValue: true).SetValidateNotifyError(x =>
             {
                 // Validation applies only when the interface is enabled and set to a fixed
                 // address.

@@ -65,8 +65,8 @@ namespace ConfigEditor.ViewModel
                 .SetValidateNotifyError(x => Validations.UIntValidation(x));
             IsUsedIndividual = model.ToReactivePropertyAsSynchronized(m => m.IsUsedIndividual);
             // The threshold is only checked while IsUsedIndividual is true; otherwise any text
-            // passes.
-            DisconnectThreshold = model.ToReactivePropertyAsSynchronized(m => m.DisconnectThreshold, x => x.ToString(), x => uint.Parse(x), ignoreValidationErrorValue: true)
+            // passes, and text that is no number leaves the model's value as it is.
+            DisconnectThreshold = model.ToReactivePropertyAsSynchronized(m => m.DisconnectThreshold, x => x.ToString(), x => uint.TryParse(x, out var threshold) ? threshold : model.DisconnectThreshold, ignoreValidationErrorValue: true)
                 .SetValidateNotifyError(x => !IsUsedIndividual.Value ? null : Validations.UIntValidation(x));
             // Re-validates when the checkbox flips, so an error appears or clears at once instead
             // of waiting for the next edit.

@@ -39,7 +39,7 @@ namespace ConfigEditor.Tests
         }
 
         [Fact]
-        public void AddedCertificateBroker_IsWrittenWithItsFiles_AndDeletingItRemovesThem()
+        public void AddedCertificateBrokers_AreWrittenWithTheirFiles_AndDeletingThemRemovesThem()
         {
             using var drive = new TestDrive();
             var failed = new List<string>();
@@ -50,7 +50,7 @@ namespace ConfigEditor.Tests
             var edit = new EditMQTTBrokerModel { ShowFileBrowserDialog = (_, filter) => files.Single(f => filter.EndsWith(Path.GetExtension(f))) };
             gateway.ShowMQTTBrokerDialog = (broker, brokers) =>
             {
-                broker.Name = "certs";
+                broker.Name = "certs" + brokers.Count();
                 edit.SelectedCertFile(broker);
                 edit.SelectedPrivKeyFile(broker);
                 edit.SelectedRootCAFile(broker);
@@ -58,19 +58,32 @@ namespace ConfigEditor.Tests
             };
 
             gateway.AddMQTTBroker();
+            gateway.AddMQTTBroker();
             gateway.WriteConfig(drive.ConfigDir, failed, DeviceTypes.GatewayV2);
 
             Assert.Empty(failed);
             Assert.True(Context.Instance.IsExistCertificateBroker);
-            var written = (JObject)JObject.Parse(drive.Read("gateway.json"))["mqtt"]["brokers"][0];
-            Assert.Equal((true, "cert1.crt", "priv1.key", "root1.pem"),
+            var written = (JObject)JObject.Parse(drive.Read("gateway.json"))["mqtt"]["brokers"][1];
+            Assert.Equal((true, "cert2.crt", "priv2.key", "root2.pem"),
                 ((bool)written["certs"], (string)written["certificate"], (string)written["privateKey"], (string)written["rootCA"]));
-            Assert.Equal(files[0], File.ReadAllText(Path.Combine(drive.ConfigDir, "cert1.crt")));
+            Assert.Equal(files[0], File.ReadAllText(Path.Combine(drive.ConfigDir, "cert2.crt")));
 
-            gateway.ShowConfirmMessageBox = _ => true;
-            gateway.MQTTBrokers[0].IsSelected = true;
-            gateway.DeleteMQTTBroker();
-            gateway.WriteConfig(drive.ConfigDir, failed, DeviceTypes.GatewayV2);
+            // Deleting the first renames the second's files to cert1 and so on; saving twice
+            // without a reload must find them under their new names.
+            var reread = GatewayModel.ReadConfig(drive.ConfigDir, failed, DeviceTypes.GatewayV2);
+            reread.ShowConfirmMessageBox = _ => true;
+            reread.MQTTBrokers[0].IsSelected = true;
+            reread.DeleteMQTTBroker();
+            reread.WriteConfig(drive.ConfigDir, failed, DeviceTypes.GatewayV2);
+            reread.WriteConfig(drive.ConfigDir, failed, DeviceTypes.GatewayV2);
+
+            Assert.Empty(failed);
+            Assert.Empty(Directory.GetFiles(drive.ConfigDir, "*2.*"));
+            Assert.Equal(files[1], File.ReadAllText(Path.Combine(drive.ConfigDir, "priv1.key")));
+
+            reread.MQTTBrokers[0].IsSelected = true;
+            reread.DeleteMQTTBroker();
+            reread.WriteConfig(drive.ConfigDir, failed, DeviceTypes.GatewayV2);
 
             Assert.Empty(Directory.GetFiles(drive.ConfigDir, "*1.*"));
             Assert.False(Context.Instance.IsExistCertificateBroker);
@@ -105,6 +118,25 @@ namespace ConfigEditor.Tests
             vm.Port.Value = "1514";
 
             Assert.Equal(1514u, server.Port);
+        }
+
+        [Fact]
+        public void GatewayViewModels_AcceptLongTimeoutsAndFlagABadPrivateKey()
+        {
+            var model = new GatewayModel();
+            var vm = new ConfigEditor.ViewModel.GatewayViewModel(model);
+
+            vm.DataReceiveTimeout.Value = "300";
+            vm.StateCheckTimeout.Value = "1000";
+
+            Assert.Equal((300u, 1000u), (model.DataReceiveTimeout, model.StateCheckTimeout));
+            Assert.False(vm.HasError.Value);
+
+            var broker = new ConfigEditor.ViewModel.MQTTBrokerViewModel(new MQTTBroker
+                { Name = "b", Endpoint = "mqtt.example.com", Port = 8883, Topic = "t", QueueSize = 10, ReportInterval = 60 });
+            Assert.False(broker.HasError.Value);
+            broker.PrivateKey.Value = "/no/such/client.key";
+            Assert.True(broker.HasError.Value);
         }
     }
 }

@@ -64,6 +64,25 @@ namespace ConfigEditor.Tests
         }
 
         [Fact]
+        public void ReadConfig_SparseKeyfiles_AreReadAndWrittenKeepingTheirMethod()
+        {
+            using var drive = new TestDrive();
+            drive.Write("con-eth0.nmconnection", "[connection]\nid=con-eth0\n\n[ipv4]\naddress1=192.168.10.20/24\nmethod=manual\n");
+            drive.Write("con-wlan0.nmconnection", drive.Read("con-wlan0.nmconnection").Replace("method=auto\nroute", "method=disabled\nroute"));
+            drive.Write("gsm-cdc-wdm0.nmconnection", "[connection]\nid=gsm-cdc-wdm0\n\n[gsm]\napn=sample.apn\n");
+            var failed = new List<string>();
+
+            var network = NetworkModel.ReadConfig(drive.ConfigDir, failed, DeviceTypes.GatewayV2);
+            network.WriteConfig(drive.ConfigDir, failed, DeviceTypes.GatewayV2, "new-name");
+
+            Assert.Empty(failed);
+            Assert.Equal(("192.168.10.20", 24u, ""), (network.EthInterface.IPAddress, network.EthInterface.Netmask, network.EthInterface.DefaultGateway));
+            Assert.Equal(new[] { NetworkInterfaceTypes.Eth, NetworkInterfaceTypes.Wlan, NetworkInterfaceTypes.LTE }, Order(network));
+            Assert.Contains("method = disabled", drive.Read("con-wlan0.nmconnection"));
+            Assert.Contains("method = auto", drive.Read("gsm-cdc-wdm0.nmconnection"));
+        }
+
+        [Fact]
         public void SwitchInterfacesPriority_AppendsEnabledAndRemovesDisabled()
         {
             var network = new NetworkModel();

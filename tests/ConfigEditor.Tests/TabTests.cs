@@ -52,6 +52,18 @@ namespace ConfigEditor.Tests
         }
 
         [Fact]
+        public void SensorViewModel_UncheckedDisconnectThresholdClearedThenRetyped_ReachesTheModel()
+        {
+            var sensor = new Sensor { IsUsedIndividual = false, DisconnectThreshold = 120 };
+            var vm = new SensorViewModel(sensor);
+
+            vm.DisconnectThreshold.Value = "";
+            vm.DisconnectThreshold.Value = "150";
+
+            Assert.Equal(150u, sensor.DisconnectThreshold);
+        }
+
+        [Fact]
         public void ModulesViewModel_SwitchIsWrittenKeepingOtherLines()
         {
             using var drive = new TestDrive();
