@@ -137,16 +137,18 @@ namespace ConfigEditor.Model
             List<string> chronyConfig = new List<string>();
             this.ChronyConfig.ForEach(line =>
             {
-                if (line.Trim().StartsWith(host)) {
+                // Matched on the trimmed line as when reading; the line keeps its indentation.
+                string trimmed = line.Trim();
+                if (trimmed.StartsWith(host)) {
                     line = ModulesModel.ReplaceValue(line, this.Host);
                 }
-                else if (line.Trim().StartsWith(defaultPolling)) {
+                else if (trimmed.StartsWith(defaultPolling)) {
                     line = ModulesModel.ReplaceValue(line, this.IsDefaultPolling ? "1" : "0");
                 }
-                else if (line.Trim().StartsWith(server)) {
+                else if (trimmed.StartsWith(server)) {
                     line = ModulesModel.ReplaceValue(line, this.IsServer ? "1" : "0");
                 }
-                else if (line.Trim().StartsWith(linux)) {
+                else if (trimmed.StartsWith(linux)) {
                     line = ModulesModel.ReplaceValue(line, this.IsLinux ? "1" : "0");
                 }
                 chronyConfig.Add(line);

@@ -148,10 +148,11 @@ namespace ConfigEditor.Model
             this.ModulesConfig.ForEach(line =>
             {
                 // Matched on the trimmed line as when reading; the line keeps its indentation.
-                if (line.Trim().StartsWith(gatewayEnable)) {
+                string trimmed = line.Trim();
+                if (trimmed.StartsWith(gatewayEnable)) {
                     line = ReplaceValue(line, this.IsEnabledGateway ? "1" : "0");
                 }
-                else if (line.Trim().StartsWith(pconvEnable)) {
+                else if (trimmed.StartsWith(pconvEnable)) {
                     line = ReplaceValue(line, this.IsEnabledPconv ? "1" : "0");
                 }
                 modulesConfig.Add(line);

@@ -304,9 +304,10 @@ namespace ConfigEditor.Model
                 // IniData must already exist, which means this object must have come from a
                 // successful ReadConfig. A key still null, as one the file lacks, stays absent; a
                 // section the file lacks is added.
-                if (minfo.GetValue(this) == null) { continue; }
+                object value = minfo.GetValue(this);
+                if (value == null) { continue; }
                 if (this.IniData[attr.Section] == null) { this.IniData.Sections.AddSection(attr.Section); }
-                this.IniData[attr.Section][attr.Key] = minfo.GetValue(this).ToString();
+                this.IniData[attr.Section][attr.Key] = value.ToString();
 
             }
 
