@@ -84,11 +84,11 @@ namespace ConfigEditor.Model
             // The collection is rebuilt in its original order, minus every element equal to one in
             // removeCollection, so duplicates are all removed. For example, [a, b, a, c] minus [a]
             // gives [b, c].
-            List<T> p = collection.Where(x => !removeCollection.Contains(x)).ToList();
+            List<T> remaining = collection.Where(x => !removeCollection.Contains(x)).ToList();
             // Clear followed by re-adding raises change notifications for a reset and then each
             // add, rather than single removals.
             collection.Clear();
-            p.ForEach(x => collection.Add(x));
+            remaining.ForEach(x => collection.Add(x));
         }
 
         /// <summary>nullを許容しない文字列型にする</summary>

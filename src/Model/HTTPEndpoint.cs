@@ -17,18 +17,14 @@ namespace ConfigEditor.Model
             set => SetProperty(ref _name, value);
         }
 
-        /// <summary>
-        /// Backing field name differs from the property; the bool stands for the message type shown
-        /// in the summary.
-        /// </summary>
-        private bool _messageType;
+        private bool _isForSoracom;
         /// <summary>
         /// 設定メッセージ種別
         /// </summary>
         public bool IsForSoracom
         {
-            get => _messageType;
-            set => SetProperty(ref _messageType, value);
+            get => _isForSoracom;
+            set => SetProperty(ref _isForSoracom, value);
         }
 
         private string _endpoint;

@@ -172,10 +172,9 @@ namespace ConfigEditor.Model
         /// </summary>
         internal static string ReplaceValue(string line, string value)
         {
-            var sps = line.Split('=');
-            sps[1] = value;
-            line = String.Join("=", sps);
-            return line;
+            var parts = line.Split('=');
+            parts[1] = value;
+            return String.Join("=", parts);
         }
     }
 }

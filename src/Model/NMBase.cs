@@ -334,11 +334,11 @@ namespace ConfigEditor.Model
             if (this.Method == Extensions.GetDisplayName(MethodTypes.Manual)) {
                 this.IsManualMethod = true;
 
-                string[] prefix_gw_temp = this.Address1.Split('/', ',');
-                this.IPAddress = prefix_gw_temp[0];
-                this.Netmask = uint.Parse(prefix_gw_temp[1]);
+                string[] addressParts = this.Address1.Split('/', ',');
+                this.IPAddress = addressParts[0];
+                this.Netmask = uint.Parse(addressParts[1]);
                 // An address without a gateway part leaves the gateway empty.
-                this.DefaultGateway = prefix_gw_temp.Length > 2 ? prefix_gw_temp[2] : "";
+                this.DefaultGateway = addressParts.Length > 2 ? addressParts[2] : "";
             }
             else {
                 this.IsManualMethod = false;

@@ -17,11 +17,11 @@ namespace ConfigEditor.Model
             set => SetProperty(ref _password, value);
         }
         
-        private bool _isEnctypted;
+        private bool _isEncrypted;
         public bool IsEncrypted
         {
-            get => _isEnctypted;
-            set => SetProperty(ref _isEnctypted, value);
+            get => _isEncrypted;
+            set => SetProperty(ref _isEncrypted, value);
         }
     }
 }

@@ -262,17 +262,17 @@ namespace ConfigEditor.Model
 
             // Needs at least three elements. Extra elements are ignored here and lost on the next
             // write.
-            dynamic tmp = dict[sensorSignalIlluminanceThresholds];
-            sensor.IlluminanceThresholdFirst = (uint)tmp[0];
-            sensor.IlluminanceThresholdSecond = (uint)tmp[1];
-            sensor.IlluminanceThresholdThird = (uint)tmp[2];
+            dynamic thresholds = dict[sensorSignalIlluminanceThresholds];
+            sensor.IlluminanceThresholdFirst = (uint)thresholds[0];
+            sensor.IlluminanceThresholdSecond = (uint)thresholds[1];
+            sensor.IlluminanceThresholdThird = (uint)thresholds[2];
 
             // The key's presence alone turns on the per-sensor threshold. FromSensor writes it
             // only when IsUsedIndividual, so the round trip keeps absent keys absent.
-            if(dict.TryGetValue(sensorDisconnectThreshold, out var a))
+            if(dict.TryGetValue(sensorDisconnectThreshold, out var disconnectThreshold))
             {
                 sensor.IsUsedIndividual = true;
-                sensor.DisconnectThreshold = (uint)(dynamic)a;
+                sensor.DisconnectThreshold = (uint)(dynamic)disconnectThreshold;
             }
 
             sensor.ModbusPort = (uint)(dynamic)dict[sensorModbusPort];

@@ -245,7 +245,7 @@ namespace ConfigEditor.ViewModel
             InterfacesPriority = model.InterfacesPriority.ToReadOnlyReactiveCollection(x => new InterfaceViewModel(x));
             // Priority ordering is enabled only when at least two interfaces are on. For example,
             // eth and LTE on with wlan off gives a count of 2, so it is enabled.
-            IsEnabledPriority = IsEnabledEth.CombineLatest(IsEnabledWlan, IsEnableLTE, (a, b, c) => new List<bool>() { a, b, c }.Where(x => x).Count() >= 2).ToReactiveProperty();
+            IsEnabledPriority = IsEnabledEth.CombineLatest(IsEnabledWlan, IsEnableLTE, (eth, wlan, lte) => new List<bool>() { eth, wlan, lte }.Where(x => x).Count() >= 2).ToReactiveProperty();
             InterfaceTypeList = DataFactory.BuildInterfaceTypes().ToReadOnlyReactiveCollection(x => x);
             // コマンド
             SwitchInterfacesPriorityEthCommand = new ReactiveCommand().WithSubscribe(() =>
