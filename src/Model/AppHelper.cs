@@ -32,7 +32,7 @@ namespace ConfigEditor.Model
         /// <param name="text">一時ファイルの内容</param>
         public static void LogDump(string filename, string text)
         {
-            AppLog.Info($"{filename}");
+            AppLog.Info(filename);
             AppLog.Info(text);
         }
 

@@ -66,8 +66,7 @@ namespace ConfigEditor.Model
 
             // The whole file is the host name; Trim drops the trailing newline and surrounding
             // spaces, so "dev01\n" reads as "dev01".
-            string configValue = new StreamReader(stream).ReadToEnd().Trim();
-            hostName.HostName = configValue;
+            hostName.HostName = new StreamReader(stream).ReadToEnd().Trim();
 
             return hostName;
         }

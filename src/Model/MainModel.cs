@@ -297,11 +297,11 @@ namespace ConfigEditor.Model
         /// </summary>
         public void WriteDeviceConfig()
         {
-            var confirmMessage = $"画面の設定情報をデバイスに書き込みます。" + Environment.NewLine + $"よろしいですか？";
+            var confirmMessage = "画面の設定情報をデバイスに書き込みます。" + Environment.NewLine + "よろしいですか？";
             if (IsSetEraseEeprom && Context.Instance.DeviceType.Value != DeviceTypes.Pconv)
             {
                 // プロトコル変換機の場合はEEPROMクリアをしない（機能ごと削除）
-                confirmMessage += Environment.NewLine + $"※ 次回起動時にEEPROMをクリアします。";
+                confirmMessage += Environment.NewLine + "※ 次回起動時にEEPROMをクリアします。";
             }
             if (!OnShowConfirmMessageBox(confirmMessage)) { return; }
 
@@ -431,7 +431,7 @@ namespace ConfigEditor.Model
         /// </summary>
         private bool DisplayDeleteInputInfoConfirmMessageBox()
         {
-            if (Context.Instance.CanEdited && !OnShowConfirmMessageBox($"画面の機器情報と入力情報は削除されます。" + Environment.NewLine + $"よろしいですか？")) { return false; }
+            if (Context.Instance.CanEdited && !OnShowConfirmMessageBox("画面の機器情報と入力情報は削除されます。" + Environment.NewLine + "よろしいですか？")) { return false; }
             return true;
         }
 
@@ -471,7 +471,7 @@ namespace ConfigEditor.Model
             if (readErrorConfigNames.Count() != 0)
             {
                 OnShowWarningMessageBox(
-                    $"以下の設定ファイルは読み込みに失敗したため、初期値を表示します。" + Environment.NewLine 
+                    "以下の設定ファイルは読み込みに失敗したため、初期値を表示します。" + Environment.NewLine 
                     + string.Join(Environment.NewLine, readErrorConfigNames.Select(configName => "・ " + configName))
                 );
             }
@@ -570,7 +570,7 @@ namespace ConfigEditor.Model
         private string GetErrorMessageFormat(string function, string cause)
         {
             // Function and cause are separated by a blank line.
-            return $"{function}に失敗しました。" + Environment.NewLine + Environment.NewLine + $"{cause}";
+            return $"{function}に失敗しました。" + Environment.NewLine + Environment.NewLine + cause;
         }
     }
 }

@@ -356,7 +356,7 @@ namespace ConfigEditor.Model
                 this.Method = Extensions.GetDisplayName(MethodTypes.Manual);
 
                 // Rebuilds the same "address/prefix,gateway" form that AfterReadFile splits.
-                this.Address1 = string.Format($"{this.IPAddress}/{this.Netmask},{this.DefaultGateway}");
+                this.Address1 = $"{this.IPAddress}/{this.Netmask},{this.DefaultGateway}";
             }
             else {
                 // Only a manual or missing method becomes auto; others, such as disabled or

@@ -355,12 +355,11 @@ namespace ConfigEditor.Model
             dict.Add(sensorDisplayName, sensor.DisplayName);
             dict.Add(sensorAccThreshold, sensor.AccThreshold);
 
-            var tmp = new uint[] {
+            dict.Add(sensorSignalIlluminanceThresholds, new uint[] {
                 sensor.IlluminanceThresholdFirst,
                 sensor.IlluminanceThresholdSecond,
                 sensor.IlluminanceThresholdThird,
-            };
-            dict.Add(sensorSignalIlluminanceThresholds, tmp);
+            });
 
             if (sensor.IsUsedIndividual)
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using ConfigEditor.Model;
 using Microsoft.Toolkit.Mvvm.ComponentModel;
 using MvvmDialogs;
@@ -45,8 +44,6 @@ namespace ConfigEditor.ViewModel
 		/// <param name="model"></param>
 		public ProgressViewModel(ProgressModel model)
 		{
-			var context = SynchronizationContext.Current;
-
 			// The second argument makes the current IsBusy value emit as soon as the subscription
 			// starts.
 			IsBusy = model.ObserveProperty(x => x.IsBusy, true)

@@ -35,7 +35,7 @@ namespace ConfigEditor.ViewModel
             Host = model.ToReactivePropertyAsSynchronized(m => m.Host).SetValidateNotifyError(x => Validations.IPAddrValidation(x));
             // Parsed as ushort so values above 65535 fail, then widened to the model's uint field,
             // for example "514" becomes 514u.
-            Port = model.ToReactivePropertyAsSynchronized(m => m.Port, x => x.ToString(), x => (uint)ushort.Parse(x), ignoreValidationErrorValue: true)
+            Port = model.ToReactivePropertyAsSynchronized(m => m.Port, x => x.ToString(), x => ushort.Parse(x), ignoreValidationErrorValue: true)
                 .SetValidateNotifyError(x => Validations.UShortValidation(x));
             IsSelected = model.ToReactivePropertyAsSynchronized(m => m.IsSelected);
         }
