@@ -29,7 +29,7 @@ namespace ConfigEditor.Model
         }
 
         /// <summary>
-        /// The naming is inverted: this validator succeeds only when the input is empty.
+        /// Succeeds only when the input is empty.
         /// </summary>
         public static string StringEmptyValidation(string x) {
             return !string.IsNullOrEmpty(x) ? ERROR : null;

@@ -18,7 +18,7 @@ namespace ConfigEditor.ViewModel
     /// <summary>メイン画面</summary>
     internal class MainViewModel : ObservableObject
     {
-        #region Property8
+        #region Members
 
         #region Property
 
