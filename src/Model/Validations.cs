@@ -44,7 +44,7 @@ namespace ConfigEditor.Model
         }
         public static string SubNetMaskValidation(string x) {
             // Accepts a prefix length from 0 to 32, not a dotted mask.
-            return uint.TryParse(x, out uint ret) ? (ret <= 32) ? null : ERROR : ERROR;
+            return uint.TryParse(x, out uint prefixLength) ? (prefixLength <= 32) ? null : ERROR : ERROR;
         }
         /// <summary>
         /// ホスト名の検証
@@ -61,15 +61,15 @@ namespace ConfigEditor.Model
 
             if (!Regex.IsMatch(x, @"^([A-Za-z0-9]|-|\.)+$")) { return ERROR; }
 
-            string[] split = x.Split('.');
-            foreach (var s in split) {
+            string[] labels = x.Split('.');
+            foreach (var label in labels) {
                 // Empty labels from ".." or a leading or trailing dot are rejected, as are labels
                 // over 63 characters.
-                if (string.IsNullOrEmpty(s) || s.Length > 63) { return ERROR; }
+                if (string.IsNullOrEmpty(label) || label.Length > 63) { return ERROR; }
                 //以下の制約がある。
                 //ホスト名の先頭および末尾に「-」が使用できない
 
-                if (s.StartsWith("-") || s.EndsWith("-")) { return ERROR; }
+                if (label.StartsWith("-") || label.EndsWith("-")) { return ERROR; }
             }
 
             return null;
