@@ -36,14 +36,14 @@ namespace ConfigEditor.Model
         /// </summary>
         public static EthInterface ReadConfig(string configDir, List<string> failedReadConfigs)
         {
-            var refInterFacesPath = Path.Combine(AppPath.ResourcesDir, CON_ETH_CONFIG_NAME);
+            var templatePath = Path.Combine(AppPath.ResourcesDir, CON_ETH_CONFIG_NAME);
             try
             {
                 return NMBase.ReadConfig<EthInterface>(Path.Combine(configDir, CON_ETH_CONFIG_NAME));
             }
             catch (FileNotFoundException)
             {
-                return NMBase.ReadConfig<EthInterface>(refInterFacesPath);
+                return NMBase.ReadConfig<EthInterface>(templatePath);
             }
             catch (Exception e)
             {
